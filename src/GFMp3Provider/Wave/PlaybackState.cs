@@ -1,0 +1,9 @@
+namespace GFMp3Provider.Wave
+{
+    public enum PlaybackState
+    {
+        Stopped,
+        Playing,
+        Paused
+    }
+}
