@@ -15,12 +15,7 @@ using System.Drawing.Imaging;
 using Microsoft.Win32;
 using System.Management;
 using VALNETO.LrcInfo;
-using VALNETO.APE;
-using VALNETO.FLAC;
 using GFMp3Provider.Wave;
-using VALNETO.mp4;
-using VALNETO.WMA;
-using VALNETO.WAv;
 
 namespace VALNETO.AudioPlay
 {
@@ -341,7 +336,11 @@ namespace VALNETO.AudioPlay
         #region Audio File Event
         public void Dispose()
         {
-            Dispose();
+            Stop();
+            if (_WaveProvider != null)
+            {
+                _WaveProvider.Mp3WaveProviderClose();
+            }
         }
 
         private void InitAudioFile(string fileName)
