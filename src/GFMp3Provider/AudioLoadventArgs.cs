@@ -1,19 +1,13 @@
-using System;
-
 namespace GFMp3Provider
 {
     /// <summary>
     /// 加载扫描时一帧的最低与最高采样值
     /// </summary>
-    public class AudioLoadventArgs : EventArgs
+    public class AudioLoadventArgs : MaxSampleEventArgs
     {
         public AudioLoadventArgs(float minValue, float maxValue)
+            : base(minValue, maxValue)
         {
-            MinSample = minValue;
-            MaxSample = maxValue;
         }
-
-        public float MinSample { get; private set; }
-        public float MaxSample { get; private set; }
     }
 }

@@ -233,7 +233,7 @@ namespace GFMp3Provider
                 OnMaximumCalculated(-99, -99);
                 return 0;
             }
-            if (StopFlag || (mpegFile == null && waveFileReader == null))
+            if (StopFlag)
             {
                 return 0;
             }
