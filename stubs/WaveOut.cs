@@ -10,6 +10,7 @@ namespace GFMp3Provider.Wave
     {
         private readonly SynchronizationContext context;
         private IWaveProvider waveProvider;
+        private byte[] buffer;
         private Timer timer;
         private int readPending;
 
@@ -45,6 +46,7 @@ namespace GFMp3Provider.Wave
                 return;
             }
             PlaybackState = PlaybackState.Playing;
+            buffer = new byte[PcmSize];
             int period = Math.Max(1, (int)Math.Round(PcmSize * 1000.0 / waveProvider.WaveFormat.AverageBytesPerSecond));
             timer = new Timer(OnTick, null, 0, period);
         }
@@ -103,7 +105,7 @@ namespace GFMp3Provider.Wave
         {
             try
             {
-                if (PlaybackState == PlaybackState.Playing && waveProvider.Read(new byte[PcmSize], 0, PcmSize) == 0
+                if (PlaybackState == PlaybackState.Playing && waveProvider.Read(buffer, 0, buffer.Length) == 0
                     && PlaybackState == PlaybackState.Playing)
                 {
                     PlaybackState = PlaybackState.Stopped;
