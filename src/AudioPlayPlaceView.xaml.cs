@@ -195,7 +195,7 @@ namespace VALNETO.AudioPlay
             ms = new MemoryStream();
             Stop();
             _Repeat = false; //Playback repeat flag 
-            _AllRepeat = true;//Repeatedly play File flag
+            _AllRepeat = false;//Repeatedly play File flag
             CloseFile();
             SetButtonPlayImage();
             _Play = false;
@@ -1212,6 +1212,8 @@ namespace VALNETO.AudioPlay
 
             int findPos = rfFileName.LastIndexOf(".");
             int leftfindPos = rfFileName.LastIndexOf("\\");
+            // A name with no extension (no dot after the last folder separator) is taken whole.
+            if (findPos <= leftfindPos) findPos = rfFileName.Length;
 
             // Also sets _ShortFileName, which Load reads for the window title right after this
             // call.
