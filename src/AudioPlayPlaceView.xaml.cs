@@ -165,7 +165,7 @@ namespace VALNETO.AudioPlay
                 handler(this, e);
             }
         }
-        protected virtual void ORRRMP3Load(AudioLoadventArgs e)
+        protected virtual void OnAudioLoad(AudioLoadventArgs e)
         {
             var handler = AudioLoad;
             if (handler != null)
@@ -361,7 +361,7 @@ namespace VALNETO.AudioPlay
                 // hooked both to the handlers below.
                 _WaveProvider.MaximumCalculated += (s, a) => OnMaximumCalculated(a);
 
-                _WaveProvider.AudioLoad += (s, a) => ORRRMP3Load(a);
+                _WaveProvider.AudioLoad += (s, a) => OnAudioLoad(a);
 
 
 
@@ -642,7 +642,7 @@ namespace VALNETO.AudioPlay
 
         //*********************************Process the wave event****************************
 
-        public void ORRRMP3Load(float min, float max)
+        public void OnAudioLoad(float min, float max)
         {
 
             // While not playing (during the load scan), samples build the wave bitmap. While
@@ -775,7 +775,7 @@ namespace VALNETO.AudioPlay
         }
         private void audioGraph_AudioLoad(object sender, AudioLoadventArgs e)
         {
-            this.ORRRMP3Load(e.MinSample, e.MaxSample);
+            this.OnAudioLoad(e.MinSample, e.MaxSample);
         }
 
         #endregion
