@@ -65,7 +65,7 @@ namespace VALNETO.AudioPlay
 
         private double _TotalSeconds = 0;
         private int _TotalSecondsCount = 0;  //Total Stop Seconds.
-        private double _FFTMSecond = 0;
+        private double _MillisecondPerPixel = 0;
         public int AudioSecond = 0; //Now I play the time.
 
         private int _Channels = 0;
@@ -101,8 +101,8 @@ namespace VALNETO.AudioPlay
         private Point _MouseLeftButtonDownPoint = new Point(0, 0);
         private Point _MouseLeftButtonUpPoint = new Point(0, 0);
 
-        private double _SelectBeginSecond = 0;
-        private double _SelectEndSecond = 0;
+        private double _SelectBeginMillisecond = 0;
+        private double _SelectEndMillisecond = 0;
 
         /// <summary>
         /// Clip end in the model's render units, compared with renderPosition while looping.
@@ -204,8 +204,8 @@ namespace VALNETO.AudioPlay
             _ClipRepeat = false;
             _buttonDown = false;
 
-            _SelectBeginSecond = 0;
-            _SelectEndSecond = 0;
+            _SelectBeginMillisecond = 0;
+            _SelectEndMillisecond = 0;
 
             boolLrdListViewMouseMove = false;
             boolLrcdListMulitSelect = false;
@@ -397,7 +397,7 @@ namespace VALNETO.AudioPlay
 
                 // Milliseconds per canvas pixel, used for every click and drag conversion. A 200 s
                 // file drawn 2000 px wide gives 200,000 / 2000 = 100 ms per pixel.
-                _FFTMSecond = ((double)_TotalSeconds * 1000) / ((double)mainCanvas.Width);
+                _MillisecondPerPixel = ((double)_TotalSeconds * 1000) / ((double)mainCanvas.Width);
 
 
                 if (mainCanvas.ActualWidth > mainCanvas.Width)
@@ -687,8 +687,7 @@ namespace VALNETO.AudioPlay
                     // the clip start in both time and render position.
                     if (_Repeat == true)
                     {
-                        // _SelectBeginSecond and _SelectEndSecond hold milliseconds, not seconds.
-                        _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginSecond);
+                        _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginMillisecond);
                         audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.BeginRenderPosition);
                     }
 
@@ -737,7 +736,7 @@ namespace VALNETO.AudioPlay
                     // clip end. The Stop() then leads into the restart branch above.
                     _Repeat = false;
                     // An end of 0 means no end was marked, so the clip never stops on its own.
-                    if (_WaveProvider.CurrentTime.TotalMilliseconds >= _SelectEndSecond && _SelectEndSecond != 0)
+                    if (_WaveProvider.CurrentTime.TotalMilliseconds >= _SelectEndMillisecond && _SelectEndMillisecond != 0)
                     {
                         _Repeat = true;
                         this.playbackDevice.Stop();
@@ -753,11 +752,11 @@ namespace VALNETO.AudioPlay
                     // Playback is stopped 500 ms before the nominal end, but never before 1000 ms.
                     // A 180 s file stops at 179,500 ms, and a 1.2 s file at 1000 ms instead of
                     // 700.
-                    double ToatlMilliseconds = _TotalSeconds * 1000 - 500;
+                    double StopMilliseconds = _TotalSeconds * 1000 - 500;
 
-                    if (ToatlMilliseconds < 1000) ToatlMilliseconds = 1000;
+                    if (StopMilliseconds < 1000) StopMilliseconds = 1000;
 
-                    if (_WaveProvider.CurrentTime.TotalMilliseconds >= ToatlMilliseconds)
+                    if (_WaveProvider.CurrentTime.TotalMilliseconds >= StopMilliseconds)
                     {
                         _AllRepeat = true;
                         this.playbackDevice.Stop();
@@ -832,7 +831,7 @@ namespace VALNETO.AudioPlay
             if (_Play)
             {
                 SelectedCanvas.Children.Clear();
-                _SelectBeginSecond = _WaveProvider.CurrentTime.TotalMilliseconds;
+                _SelectBeginMillisecond = _WaveProvider.CurrentTime.TotalMilliseconds;
 
                 _boolSelectAB = true;
                 audioPlayPlaceModel.BeginRenderPosition = audioPlayPlaceModel.renderPosition;
@@ -848,7 +847,7 @@ namespace VALNETO.AudioPlay
             if (_Play)
             {
                 _EndRenderPosition = audioPlayPlaceModel.renderPosition;
-                _SelectEndSecond = _WaveProvider.CurrentTime.TotalMilliseconds;
+                _SelectEndMillisecond = _WaveProvider.CurrentTime.TotalMilliseconds;
 
 
                 _boolSelectAB = false;
@@ -859,7 +858,7 @@ namespace VALNETO.AudioPlay
                 //Lrc Select
                 CheckLrcTime();
 
-                _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginSecond);
+                _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginMillisecond);
                 audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.BeginRenderPosition);
 
                 Button_A.IsEnabled = false;
@@ -958,11 +957,11 @@ namespace VALNETO.AudioPlay
                     double xPos = _MouseLeftButtonDownPoint.X;
                     SelectedCanvas.Children.Clear();
 
-                    // _FFTMSecond is milliseconds per canvas pixel, so a click x converts straight
-                    // to a time. At 100 ms/px, a click at x = 350 seeks to 35,000 ms.
-                    double second = _FFTMSecond * xPos;
+                    // A click x converts straight to a time. At 100 ms/px, a click at x = 350 seeks to
+                    // 35,000 ms.
+                    double millisecond = _MillisecondPerPixel * xPos;
 
-                    _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(second);
+                    _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(millisecond);
 
                     audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.getClickRenderPosition(xPos));
 
@@ -982,8 +981,8 @@ namespace VALNETO.AudioPlay
                     _ClipRepeat = false;
                     _buttonDown = false;
 
-                    _SelectBeginSecond = 0;
-                    _SelectEndSecond = 0;
+                    _SelectBeginMillisecond = 0;
+                    _SelectEndMillisecond = 0;
 
                     audioPlayPlaceModel.BeginRenderPosition = 0;
 
@@ -1093,12 +1092,12 @@ namespace VALNETO.AudioPlay
                     point1 = point2;
                     point2 = tempPoint;
                 }
-                _SelectBeginSecond = _FFTMSecond * point1;
-                _SelectEndSecond = _FFTMSecond * point2;
+                _SelectBeginMillisecond = _MillisecondPerPixel * point1;
+                _SelectEndMillisecond = _MillisecondPerPixel * point2;
 
                 _EndRenderPosition = audioPlayPlaceModel.getClickRenderPosition(point2);
                 audioPlayPlaceModel.BeginRenderPosition = audioPlayPlaceModel.getClickRenderPosition(point1);
-                _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginSecond);
+                _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginMillisecond);
                 audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.BeginRenderPosition);
             }
         }
@@ -1135,7 +1134,7 @@ namespace VALNETO.AudioPlay
                     case "a":
                     case "A":
                         SelectedCanvas.Children.Clear();
-                        _SelectBeginSecond = _WaveProvider.CurrentTime.TotalMilliseconds;
+                        _SelectBeginMillisecond = _WaveProvider.CurrentTime.TotalMilliseconds;
                         _boolSelectAB = true;
                         audioPlayPlaceModel.BeginRenderPosition = audioPlayPlaceModel.renderPosition;
                         Button_A.IsEnabled = false;
@@ -1147,7 +1146,7 @@ namespace VALNETO.AudioPlay
                         if (_boolSelectAB)
                         {
                             _EndRenderPosition = audioPlayPlaceModel.renderPosition;
-                            _SelectEndSecond = _WaveProvider.CurrentTime.TotalMilliseconds;
+                            _SelectEndMillisecond = _WaveProvider.CurrentTime.TotalMilliseconds;
 
 
                             _boolSelectAB = false;
@@ -1158,7 +1157,7 @@ namespace VALNETO.AudioPlay
                             CheckLrcTime();
 
 
-                            _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginSecond);
+                            _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(_SelectBeginMillisecond);
                             audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.BeginRenderPosition);
 
                             Button_A.IsEnabled = false;
@@ -1194,7 +1193,7 @@ namespace VALNETO.AudioPlay
                 }
                 tempLrcItemCount = ListViewLrd.Items.Count;
                 // Loading lyrics clears the loop start and end render position.
-                _SelectBeginSecond = 0;
+                _SelectBeginMillisecond = 0;
                 _EndRenderPosition = 0;
             }
             catch (InvalidCastException) { }
@@ -1251,7 +1250,7 @@ namespace VALNETO.AudioPlay
 
                     // The time is converted to a canvas x by dividing milliseconds by ms per
                     // pixel, then to a render position.
-                    audioPlayPlaceModel.SetPosition((int)audioPlayPlaceModel.getClickRenderPosition((int)ms / _FFTMSecond) - _Channels * 9);
+                    audioPlayPlaceModel.SetPosition((int)audioPlayPlaceModel.getClickRenderPosition((int)ms / _MillisecondPerPixel) - _Channels * 9);
                     if (mainCanvas.ActualWidth != 0)
                     {
                         waveScroolViewerPageCount = (int)(audioPlayPlaceModel.getXpos(audioPlayPlaceModel.renderPosition) / mainCanvas.ActualWidth);
@@ -1265,8 +1264,8 @@ namespace VALNETO.AudioPlay
 
                     boolLrcdListMulitSelect = false;
 
-                    _SelectBeginSecond = 0;
-                    _SelectEndSecond = 0;
+                    _SelectBeginMillisecond = 0;
+                    _SelectEndMillisecond = 0;
 
                     audioPlayPlaceModel.BeginRenderPosition = 0;
                     if (_Play == false)
@@ -1327,11 +1326,11 @@ namespace VALNETO.AudioPlay
                     {
                         boolLrdListViewMouseMove = false;
                         Lrc LrcFront = ListViewLrd.SelectedItems[0] as Lrc;
-                        double selectBeginMillionseconds = LrcFront.LrcBeginTime.TotalMilliseconds;
-                        double selectEndMillionseconds = LrcFront.LrcEndTime.TotalMilliseconds;
+                        double selectBeginMilliseconds = LrcFront.LrcBeginTime.TotalMilliseconds;
+                        double selectEndMilliseconds = LrcFront.LrcEndTime.TotalMilliseconds;
                         int LrcFrontIndex = (int)Convert.ToInt32(LrcFront.LrcNo);
                         Lrc LrcBack = ListViewLrd.SelectedItems[selectedLrcCount - 1] as Lrc;
-                        double LrcBackEndMillionseconds;
+                        double LrcBackEndMilliseconds;
                         int LrcBackIndex = (int)Convert.ToInt32(LrcBack.LrcNo);
                         // Lyric lines are looped only as a run with consecutive LrcNo values. With
                         // first LrcNo 4 and 3 lines selected, the last must be 6. Otherwise the
@@ -1339,35 +1338,35 @@ namespace VALNETO.AudioPlay
                         if (LrcFrontIndex + selectedLrcCount - 1 != LrcBackIndex)
                         {
                             ListViewLrd.SelectedItems.Remove(ListViewLrd.SelectedItems[selectedLrcCount - 1]);
-                            LrcBackEndMillionseconds = selectEndMillionseconds;
+                            LrcBackEndMilliseconds = selectEndMilliseconds;
                         }
                         else
                         {
-                            LrcBackEndMillionseconds = LrcBack.LrcEndTime.TotalMilliseconds;
+                            LrcBackEndMilliseconds = LrcBack.LrcEndTime.TotalMilliseconds;
                             // When the back line's number equals the item count and it has no end
                             // time, the loop runs to the end of the file.
                             if (ListViewLrd.Items.Count == LrcBackIndex)
                             {
                                 if (LrcBack.LrcEndTime.TotalMilliseconds == 0)
                                 {
-                                    LrcBackEndMillionseconds = TimeSpan.FromSeconds(_TotalSeconds).TotalMilliseconds;
+                                    LrcBackEndMilliseconds = TimeSpan.FromSeconds(_TotalSeconds).TotalMilliseconds;
                                 }
                             }
                         }
                         // A zero end, or an end less than 2 ms after the start, is replaced by the
                         // file end, so the loop always has length.
-                        if (LrcBackEndMillionseconds == 0 || LrcBackEndMillionseconds < (selectBeginMillionseconds + 2))
+                        if (LrcBackEndMilliseconds == 0 || LrcBackEndMilliseconds < (selectBeginMilliseconds + 2))
                         {
-                            LrcBackEndMillionseconds = TimeSpan.FromSeconds(_TotalSeconds).TotalMilliseconds;
+                            LrcBackEndMilliseconds = TimeSpan.FromSeconds(_TotalSeconds).TotalMilliseconds;
                         }
 
-                        _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(selectBeginMillionseconds);
+                        _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(selectBeginMilliseconds);
 
                         SelectedCanvas.Children.Clear();
                         PlayLineCanvas.Children.Remove(myPath);
 
-                        audioPlayPlaceModel.SetPosition((int)audioPlayPlaceModel.getClickRenderPosition((int)selectBeginMillionseconds / _FFTMSecond) - _Channels * 9);
-                        _EndRenderPosition = audioPlayPlaceModel.getClickRenderPosition((int)LrcBackEndMillionseconds / _FFTMSecond);
+                        audioPlayPlaceModel.SetPosition((int)audioPlayPlaceModel.getClickRenderPosition((int)selectBeginMilliseconds / _MillisecondPerPixel) - _Channels * 9);
+                        _EndRenderPosition = audioPlayPlaceModel.getClickRenderPosition((int)LrcBackEndMilliseconds / _MillisecondPerPixel);
                         if (mainCanvas.ActualWidth != 0)
                         {
                             waveScroolViewerPageCount = (int)(audioPlayPlaceModel.getXpos(audioPlayPlaceModel.renderPosition) / mainCanvas.ActualWidth);
@@ -1381,8 +1380,8 @@ namespace VALNETO.AudioPlay
                         _boolSelectAB = false;
                         boolLrcdListMulitSelect = true;
                         booListViewLrd_MousePressed = false;
-                        _SelectBeginSecond = selectBeginMillionseconds;
-                        _SelectEndSecond = LrcBackEndMillionseconds;
+                        _SelectBeginMillisecond = selectBeginMilliseconds;
+                        _SelectEndMillisecond = LrcBackEndMilliseconds;
                         // The clip start render position is taken after SetPosition has moved to
                         // the first line.
                         audioPlayPlaceModel.BeginRenderPosition = audioPlayPlaceModel.renderPosition;
@@ -1401,12 +1400,12 @@ namespace VALNETO.AudioPlay
             //****************************Lrc Play Select*********************************
             if (!boolLrcdListMulitSelect && timeSpanArr != null)
             {
-                double MillionSeconds = _WaveProvider.CurrentTime.TotalMilliseconds;
+                double Milliseconds = _WaveProvider.CurrentTime.TotalMilliseconds;
 
                 int selectIndex = 0;
                 for (int i = 0; i < timeSpanArr.Length; i++)
                 {
-                    if (MillionSeconds >= timeSpanArr[i].TotalMilliseconds)
+                    if (Milliseconds >= timeSpanArr[i].TotalMilliseconds)
                     {
                         selectIndex = i;
                     }
