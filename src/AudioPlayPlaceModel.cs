@@ -77,7 +77,6 @@ namespace VALNETO.AudioPlay
                 myLineGeometry = new LineGeometry();
                 myPath.Stroke = Brushes.Red;
                 myPath.StrokeThickness = 1;
-                int _pointsIndex = this.Points;
                 // The line runs from y 138 up to 0, so its height is fixed and does not follow
                 // ActualHeight.
                 myLineGeometry.StartPoint = new System.Windows.Point(_xpos, 138);
@@ -111,7 +110,6 @@ namespace VALNETO.AudioPlay
                 myPath.Fill = Brushes.LightSlateGray;
                 myPath.Stroke = Brushes.LightSlateGray;
                 myPath.StrokeThickness = 1;
-                int _pointsIndex = this.Points;
                 myLineGeometry.StartPoint = new System.Windows.Point(_xpos, 138);
                 myLineGeometry.EndPoint = new System.Windows.Point(_xpos, 0);
                 myPath.Data = myLineGeometry; myLineGeometry = null;
@@ -170,7 +168,6 @@ namespace VALNETO.AudioPlay
 
         public Path AddValueGraphics(float maxValue, float minValue)
         {
-            DrawingVisual dv = new DrawingVisual();
             Path path = new Path();
             path.Stroke = Brushes.DarkGreen;
             path.StrokeThickness = 1;

@@ -326,7 +326,7 @@ namespace VALNETO.AudioPlay
         {
             // The position is read before pausing and written back after, so the provider resumes
             // from the same point.
-            double time = Convert.ToDouble(_WaveProvider.CurrentTime.TotalMilliseconds);
+            double time = _WaveProvider.CurrentTime.TotalMilliseconds;
             this.playbackDevice.Pause();
             _WaveProvider.CurrentTime = TimeSpan.FromMilliseconds(time);
         }
@@ -352,7 +352,7 @@ namespace VALNETO.AudioPlay
 
                 _WaveProvider = new GFMp3Provider.Mp3WaveProvider(fileName);
 
-                _Channels = (int)_WaveProvider.Channels;
+                _Channels = _WaveProvider.Channels;
 
                 _TotalSeconds = _WaveProvider.Mp3TotalSecond;
 
@@ -388,7 +388,7 @@ namespace VALNETO.AudioPlay
                 // Mono divides by 180 and stereo by 360, so a stereo file gets half the pixels of
                 // a mono file with the same WidthMud. With WidthMud = 360,000, mono is 2000 px
                 // wide and stereo is 1000 px.
-                mainCanvas.Width = (double)((_WaveProvider.WidthMud / divider));
+                mainCanvas.Width = _WaveProvider.WidthMud / divider;
                 audioPlayPlaceModel.yTranslate = mainCanvas.ActualHeight / 2;
                 audioPlayPlaceModel.ActualWidth = mainCanvas.Width;
                 drawingCanvas.Width = mainCanvas.Width;
@@ -397,7 +397,7 @@ namespace VALNETO.AudioPlay
 
                 // Milliseconds per canvas pixel, used for every click and drag conversion. A 200 s
                 // file drawn 2000 px wide gives 200,000 / 2000 = 100 ms per pixel.
-                _MillisecondPerPixel = ((double)_TotalSeconds * 1000) / ((double)mainCanvas.Width);
+                _MillisecondPerPixel = _TotalSeconds * 1000 / mainCanvas.Width;
 
 
                 if (mainCanvas.ActualWidth > mainCanvas.Width)
@@ -422,7 +422,7 @@ namespace VALNETO.AudioPlay
                 // Batches are about 1/100 of the file, so the bar moves about 100 times. For
                 // example, 25,000 frames gives a step of 250. Files under 100 frames use a step of
                 // 1.
-                int frame_step = (int)(frame_Count / 100);
+                int frame_step = frame_Count / 100;
                 if (frame_step < 1) frame_step = 1;
 
                 audioPlayPlaceModel.initBmpWave(Convert.ToInt32(mainCanvas.Width), Convert.ToInt32(mainCanvas.Height));
@@ -554,12 +554,11 @@ namespace VALNETO.AudioPlay
             this.playbackDevice.PcmSize = pcmSize;
             this.playbackDevice.Init(this._WaveProvider);
 
-            float _volume = 0.5f;
             // A device that reports full volume starts at 0.5. A muted state carries over to the
             // new device.
             if (this.playbackDevice.Volume == 1)
             {
-                this.playbackDevice.Volume = _volume;
+                this.playbackDevice.Volume = 0.5f;
             }
             if (_Volume == false)
             {
@@ -577,12 +576,12 @@ namespace VALNETO.AudioPlay
 
             if (sec < 1) sec = 1;
 
-            int sectotal = Convert.ToInt32((double)Math.Ceiling(sec)) * _Channels;
+            int sectotal = Convert.ToInt32(Math.Ceiling(sec)) * _Channels;
 
             int step = 10;
             // Pixels per second. One long, labelled tick is drawn every 10 s, with ten short ticks
             // between. Short ticks past the canvas width are skipped.
-            double longStep = (double)mainCanvas.Width / AudioTotalSecondes;
+            double longStep = mainCanvas.Width / AudioTotalSecondes;
             for (int i = 0; i <= sectotal / step; i++)
             {
                 CanvasRule.Children.Add(CreatRule(i * longStep * step, true));
@@ -590,23 +589,23 @@ namespace VALNETO.AudioPlay
                 Label lbl = new Label();
                 if (_Channels == 1)
                 {
-                    lbl.Content = new TimeSpan(0, 0, Convert.ToInt32(i * step)).ToString();
+                    lbl.Content = new TimeSpan(0, 0, i * step).ToString();
                 }
                 else
                 {
-                    lbl.Content = new TimeSpan(0, 0, Convert.ToInt32(i * step)).ToString();
+                    lbl.Content = new TimeSpan(0, 0, i * step).ToString();
                 }
                 lbl.FontSize = 9;
                 lbl.BorderThickness = new Thickness(0.0);
                 lbl.Foreground = System.Windows.Media.Brushes.LightGray;
                 Canvas.SetTop(lbl, -7);
-                Canvas.SetLeft(lbl, i * (double)longStep * step - 26);
+                Canvas.SetLeft(lbl, i * longStep * step - 26);
                 CanvasRule.Children.Add(lbl);
 
                 for (int j = 0; j < step; j++)
                 {
-                    if (i * longStep * step + j * (double)longStep <= mainCanvas.Width)
-                        CanvasRule.Children.Add(CreatRule(i * longStep * step + j * (double)longStep, false));
+                    if (i * longStep * step + j * longStep <= mainCanvas.Width)
+                        CanvasRule.Children.Add(CreatRule(i * longStep * step + j * longStep, false));
                 }
                 myPath = null;
                 Thread.Sleep(5);
@@ -874,7 +873,7 @@ namespace VALNETO.AudioPlay
             bitmap.BeginInit();
             bitmap.UriSource = new System.Uri("/Images/play.png", System.UriKind.Relative);
             bitmap.EndInit();
-            ImagePlayPause.Source = bitmap; ;
+            ImagePlayPause.Source = bitmap;
 
             _Play = false;
         }
@@ -885,7 +884,7 @@ namespace VALNETO.AudioPlay
             bitmap.BeginInit();
             bitmap.UriSource = new System.Uri("/Images/pause.png", System.UriKind.Relative);
             bitmap.EndInit();
-            ImagePlayPause.Source = bitmap; ;
+            ImagePlayPause.Source = bitmap;
             _Play = true;
         }
 
@@ -897,7 +896,7 @@ namespace VALNETO.AudioPlay
             bitmap.BeginInit();
             bitmap.UriSource = new System.Uri("/Images/Volmue.png", System.UriKind.Relative);
             bitmap.EndInit();
-            ImageVolmue.Source = bitmap; ;
+            ImageVolmue.Source = bitmap;
 
             _Volume = true;
 
@@ -909,7 +908,7 @@ namespace VALNETO.AudioPlay
             bitmap.BeginInit();
             bitmap.UriSource = new System.Uri("/Images/VolmueX.png", System.UriKind.Relative);
             bitmap.EndInit();
-            ImageVolmue.Source = bitmap; ;
+            ImageVolmue.Source = bitmap;
 
             _Volume = false;
         }
@@ -1014,8 +1013,8 @@ namespace VALNETO.AudioPlay
                     {
                         _buttonDown = true;
                         _MouseLeftButtonUpPoint = e.GetPosition(mainCanvas);
-                        double point1X = (double)_MouseLeftButtonDownPoint.X;
-                        double point2X = (double)_MouseLeftButtonUpPoint.X;
+                        double point1X = _MouseLeftButtonDownPoint.X;
+                        double point2X = _MouseLeftButtonUpPoint.X;
                         double dis = 0;
                         if (point1X > point2X)
                         {
@@ -1185,7 +1184,6 @@ namespace VALNETO.AudioPlay
                 {
                     if (lrcInfoInit.ListLrc.Count > 0)
                     {
-                        timeSpanArr = new TimeSpan[lrcInfoInit.ListLrc.Count];
                         timeSpanArr = lrcInfoInit.BuildTimeSpanArr();
 
                         ListViewLrd.ItemsSource = lrcInfoInit.ListLrc;
@@ -1207,20 +1205,18 @@ namespace VALNETO.AudioPlay
             string midFileName;
             string shortLeft;
 
-            string rfFileName = FileName;
-
-            int findPos = rfFileName.LastIndexOf(".");
-            int leftfindPos = rfFileName.LastIndexOf("\\");
+            int findPos = FileName.LastIndexOf(".");
+            int leftfindPos = FileName.LastIndexOf("\\");
             // A name with no extension (no dot after the last folder separator) is taken whole.
-            if (findPos <= leftfindPos) findPos = rfFileName.Length;
+            if (findPos <= leftfindPos) findPos = FileName.Length;
 
             // Also sets _ShortFileName, which Load reads for the window title right after this
             // call.
-            _ShortFileName = rfFileName.Substring(leftfindPos + 1, rfFileName.Length - leftfindPos - 1);
+            _ShortFileName = FileName.Substring(leftfindPos + 1, FileName.Length - leftfindPos - 1);
 
-            midFileName = rfFileName.Substring(leftfindPos + 1, findPos - leftfindPos - 1);
+            midFileName = FileName.Substring(leftfindPos + 1, findPos - leftfindPos - 1);
 
-            shortLeft = rfFileName.Substring(0, leftfindPos + 1);
+            shortLeft = FileName.Substring(0, leftfindPos + 1);
             // Lyrics are found only as a same-named .lrc file in the same folder. For example,
             // C:\music\song.mp3 looks for C:\music\song.lrc.
             if (File.Exists(shortLeft + midFileName + ".lrc"))
@@ -1250,7 +1246,7 @@ namespace VALNETO.AudioPlay
 
                     // The time is converted to a canvas x by dividing milliseconds by ms per
                     // pixel, then to a render position.
-                    audioPlayPlaceModel.SetPosition((int)audioPlayPlaceModel.getClickRenderPosition((int)ms / _MillisecondPerPixel) - _Channels * 9);
+                    audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.getClickRenderPosition((int)ms / _MillisecondPerPixel) - _Channels * 9);
                     if (mainCanvas.ActualWidth != 0)
                     {
                         waveScroolViewerPageCount = (int)(audioPlayPlaceModel.getXpos(audioPlayPlaceModel.renderPosition) / mainCanvas.ActualWidth);
@@ -1328,10 +1324,10 @@ namespace VALNETO.AudioPlay
                         Lrc LrcFront = ListViewLrd.SelectedItems[0] as Lrc;
                         double selectBeginMilliseconds = LrcFront.LrcBeginTime.TotalMilliseconds;
                         double selectEndMilliseconds = LrcFront.LrcEndTime.TotalMilliseconds;
-                        int LrcFrontIndex = (int)Convert.ToInt32(LrcFront.LrcNo);
+                        int LrcFrontIndex = LrcFront.LrcNo;
                         Lrc LrcBack = ListViewLrd.SelectedItems[selectedLrcCount - 1] as Lrc;
                         double LrcBackEndMilliseconds;
-                        int LrcBackIndex = (int)Convert.ToInt32(LrcBack.LrcNo);
+                        int LrcBackIndex = LrcBack.LrcNo;
                         // Lyric lines are looped only as a run with consecutive LrcNo values. With
                         // first LrcNo 4 and 3 lines selected, the last must be 6. Otherwise the
                         // last selection is dropped and the loop ends at the first line's end.
@@ -1365,7 +1361,7 @@ namespace VALNETO.AudioPlay
                         SelectedCanvas.Children.Clear();
                         PlayLineCanvas.Children.Remove(myPath);
 
-                        audioPlayPlaceModel.SetPosition((int)audioPlayPlaceModel.getClickRenderPosition((int)selectBeginMilliseconds / _MillisecondPerPixel) - _Channels * 9);
+                        audioPlayPlaceModel.SetPosition(audioPlayPlaceModel.getClickRenderPosition((int)selectBeginMilliseconds / _MillisecondPerPixel) - _Channels * 9);
                         _EndRenderPosition = audioPlayPlaceModel.getClickRenderPosition((int)LrcBackEndMilliseconds / _MillisecondPerPixel);
                         if (mainCanvas.ActualWidth != 0)
                         {
@@ -1492,7 +1488,7 @@ namespace VALNETO.AudioPlay
             }
             else
             {
-                double LrcScroolHeight = (double)(this.ActualHeight - 35 - 162);
+                double LrcScroolHeight = this.ActualHeight - 35 - 162;
                 ListViewLrdScroolViewer.Height = LrcScroolHeight;
             }
             //play line StackPanel 
